@@ -60,8 +60,8 @@ namespace Tests
             File.WriteAllText(Path.Combine(destination, "sub", "c.txt"), "");
             Assert.True(operation.RemoveDirectory(destination));
             Assert.False(Directory.Exists(destination));
-            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileOperation.log");
-            Assert.EndsWith(" Delete Direcotry " + destination + " is true", File.ReadAllLines(log)[File.ReadAllLines(log).Length - 1]);
+            string[] log = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileOperation.log"));
+            Assert.EndsWith(" Delete Direcotry " + destination + " is true", log[log.Length - 1]);
         }
 
         [Fact]
