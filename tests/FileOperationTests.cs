@@ -49,6 +49,9 @@ namespace Tests
             Assert.Equal("new", File.ReadAllText(replaced));
             Assert.True(new FileInfo(replaced).IsReadOnly);
 
+            Assert.ThrowsAny<IOException>(() => operation.ReplaceFile(source, "a.txt", destination, "missing.txt"));
+            Assert.Equal("new", File.ReadAllText(replaced));
+
             operation.ReplaceFile(source, "b.txt", destination, "a.txt");
             Assert.Equal("new", File.ReadAllText(Path.Combine(destination, "b.txt")));
         }

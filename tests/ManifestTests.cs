@@ -38,6 +38,7 @@ namespace Tests
             File.WriteAllText(file, Manifest);
             DORSALIOManifest fromFile = new DORSALIOManifest();
             fromFile.parseFile(file);
+            fromFile.parseFile(file);
 
             foreach (DORSALIOManifest manifest in new[] { fromFile, Parse(Manifest) })
             {
@@ -108,6 +109,9 @@ namespace Tests
             });
             Assert.Equal(new[] { programFiles + @"\app.exe", programFiles + @" (x86)\bin", "1", "App link" },
                 File.ReadAllLines(Path.Combine(programFiles, "links", "app.lnk")));
+
+            DORSALIOManifestHelper.createShortcut(new DORSALIOManifestShortcut { ShortcutFile = programFiles + @"\links\bare.lnk", TargetFile = "t" });
+            Assert.Equal("", File.ReadAllLines(Path.Combine(programFiles, "links", "bare.lnk"))[1]);
         }
 
         [Fact]

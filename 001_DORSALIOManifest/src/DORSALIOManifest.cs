@@ -65,8 +65,8 @@ namespace DORSALIO.Manifest
 
             // Default parsers are registered when the manifest version is 1.0 or when no custom
             // parsers were added. With a non-1.0 version and an empty Parsers map, the defaults
-            // still load. A caller that pre-registers parsers for a 1.0 manifest gets the defaults
-            // added as well, and Add throws if any of those keys is already present.
+            // still load. For a 1.0 manifest the defaults are set under their keys on every parse,
+            // in place of any parser already registered there.
             if (ManifestVersion == new System.Version(1, 0) || Parsers.Count == 0)
             {
                 defaultParsers();
@@ -87,10 +87,10 @@ namespace DORSALIO.Manifest
 
         private void defaultParsers()
         {
-            Parsers.Add("dorsalioIdentity", parseIdentity);
-            Parsers.Add("files", parseFile);
-            Parsers.Add("shortCuts", parseShortcut);
-            Parsers.Add("taskSchedulers", parseTaskScheduler);
+            Parsers["dorsalioIdentity"] = parseIdentity;
+            Parsers["files"] = parseFile;
+            Parsers["shortCuts"] = parseShortcut;
+            Parsers["taskSchedulers"] = parseTaskScheduler;
         }
 
         /// <summary>
@@ -253,10 +253,11 @@ namespace DORSALIO.Manifest
                 {
                     string xml = item.OuterXml;
                     // Each task's XML goes through a temp file because the task definition is
-                    // loaded from a file path. The temp file is never deleted here.
+                    // loaded from a file path. The temp file is deleted once it is loaded.
                     string xmlFile = writeToTempFile(xml);
                     Console.WriteLine(xml);
                     var td = TaskService.Instance.NewTaskFromFile(xmlFile);
+                    System.IO.File.Delete(xmlFile);
                     taskList.Add(td);
                 }
             }
@@ -333,7 +334,7 @@ namespace DORSALIO.Manifest
             string targetPath = redirect(sc.TargetFile);
             shortcut.TargetPath = targetPath;
 
-            string workingDir = redirect(sc.WorkingDirectory);
+            string workingDir = redirect(sc.WorkingDirectory ?? "");
             shortcut.WorkingDirectory = workingDir;
             // A WindowStyle of 1 opens the target in a normal window.
             shortcut.WindowStyle = 1;

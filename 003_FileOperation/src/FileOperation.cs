@@ -182,6 +182,10 @@ namespace FileOperation
             string newTempPath = dstPath + "\\" + copyFileWithoutPrivilege;
             int ret2 = CopyFileWithoutPrivilege(copyPath, newTempPath);
             log.WriteLog("File exists, copy it to dst, return value is {0}", ret2);
+            if (ret == 0 || ret2 == 0)
+            {
+                throw new IOException(string.Format("Copying {0} to {1} failed", file, newTempPath));
+            }
 
             FileAttributes att = File.GetAttributes(newPath);
             TakeFileOwnership(newPath);
@@ -193,6 +197,7 @@ namespace FileOperation
             // attributes read at 158, before ownership and the reset to Normal, are put back.
             File.Move(newTempPath, newPath);
             File.SetAttributes(newPath, att);
+            File.Delete(copyPath);
 
             
         }

@@ -171,7 +171,7 @@ namespace VersionDetection
             }
             RegistryKey product = keylm.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
             object ret = product.GetValue("EditionSubstring");
-            // Closing the base key leaves the subkey handle open.
+            product.Close();
             keylm.Close();
             if (ret != null)
             {
@@ -205,6 +205,7 @@ namespace VersionDetection
                 return "";
             }
             object ret = product.GetValue("Model");
+            product.Close();
             keylm.Close();
             if (ret != null)
             {
@@ -291,6 +292,7 @@ namespace VersionDetection
             }
             RegistryKey product = keylm.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
             object ret = product.GetValue("EditionSubVersion");
+            product.Close();
             keylm.Close();
             if (ret != null)
             {
