@@ -170,16 +170,16 @@ namespace FileOperation
             string ext = System.IO.Path.GetExtension(newPath);
             // The temporary name is the source base name plus "_new" plus the destination
             // extension. For example, old file "a.dll" with destination "b.dll" gives "a_new.dll".
-            string copyFileWithoutPrivilege = System.IO.Path.GetFileNameWithoutExtension(file) + "_new" + ext;
+            string tempFileName = System.IO.Path.GetFileNameWithoutExtension(file) + "_new" + ext;
 
 
             // The source is first copied next to itself under the temporary name, and that copy is
             // then copied into the destination folder.
-            string copyPath = srcPath + "\\" + copyFileWithoutPrivilege;
+            string copyPath = srcPath + "\\" + tempFileName;
             int ret = CopyFileWithoutPrivilege(file, copyPath);
             log.WriteLog("File exists, copy it to src, return value is {0}", ret);
 
-            string newTempPath = dstPath + "\\" + copyFileWithoutPrivilege;
+            string newTempPath = dstPath + "\\" + tempFileName;
             int ret2 = CopyFileWithoutPrivilege(copyPath, newTempPath);
             log.WriteLog("File exists, copy it to dst, return value is {0}", ret2);
             if (ret == 0 || ret2 == 0)
